@@ -94,5 +94,21 @@ namespace BetterHexes.Tests
             }
             Assert.StartsWith("Spending too long in a stage", Language.GetString("ITEM_BLINDNESS_PICKUP"));
         }
+
+        [Fact]
+        public void HookedGameMethodsGiveThePluginsResults()
+        {
+            Game.NewStage();
+            Assert.Equal(1f, RoR2.Items.LowerHealingUtils.GetLowerHealingCoefficient(3));
+            Assert.Null(RoR2.Items.RandomDebuffOnInteractBehaviour.GetItemDef());
+            Assert.Null(RoR2.Items.RoamingItemDisableBehavior.GetItemDef());
+            CharacterMaster holder = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.Mimicry, 2).master;
+            CharacterMaster other = Game.Spawn(TeamIndex.Monster).master;
+            Assert.Equal(30f, holder.GetBody().GetComponent<RoR2.Items.MimicryBehaviour>().GetCooldownValue());
+            Assert.Equal(2, holder.GetDeployableSameSlotLimit(DeployableSlot.MimicryMimic));
+            Assert.Equal(0, other.GetDeployableSameSlotLimit(DeployableSlot.MimicryMimic));
+            Assert.Equal(10, other.GetDeployableSameSlotLimit(DeployableSlot.HauntingBehaviourHauntCandidate));
+            Assert.Equal(1, holder.GetDeployableSameSlotLimit(DeployableSlot.Turret));
+        }
     }
 }
