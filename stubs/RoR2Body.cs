@@ -61,18 +61,10 @@ namespace RoR2
             return deployables.Count(deployable => deployable.slot == slot && deployable.master && deployable.master.GetBody());
         }
 
-        /// <summary>One mimic or haunt candidate per stack of its item, and one of any other slot.</summary>
+        /// <summary>One haunt candidate per stack of its item, and one of any other slot.</summary>
         public int GetDeployableSameSlotLimit(DeployableSlot slot)
         {
-            switch (slot)
-            {
-                case DeployableSlot.MimicryMimic:
-                    return inventory.GetItemCountEffective(DLC4Content.Items.Mimicry);
-                case DeployableSlot.HauntingBehaviourHauntCandidate:
-                    return inventory.GetItemCountEffective(DLC4Content.Items.HexHaunting);
-                default:
-                    return 1;
-            }
+            return slot == DeployableSlot.HauntingBehaviourHauntCandidate ? inventory.GetItemCountEffective(DLC4Content.Items.HexHaunting) : 1;
         }
     }
 
