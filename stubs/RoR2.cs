@@ -680,8 +680,6 @@ namespace RoR2
     {
         public enum VFXPriority
         {
-            Low,
-            Medium,
             Always
         }
 

@@ -390,19 +390,16 @@ namespace RoR2
 
     public enum DamageSource
     {
-        NoneSpecified,
         Equipment
     }
 
     public enum DamageColorIndex
     {
-        Default,
         Item
     }
 
     public enum AttackerFiltering
     {
-        Default,
         AlwaysHitSelf
     }
 
@@ -435,8 +432,7 @@ namespace RoR2
     {
         public enum FalloffModel
         {
-            None,
-            Linear
+            None
         }
 
         public GameObject attacker;

@@ -228,11 +228,6 @@ namespace UnityEngine
             return gameObject.TryGetComponent(out component);
         }
 
-        public T[] GetComponentsInChildren<T>()
-        {
-            return gameObject.GetComponentsInChildren<T>();
-        }
-
         /// <summary>A new component of the same type with the values of every field that is not private; lists
         /// and arrays are copied, so the copy shares none with the original.</summary>
         internal virtual Object Copy()
@@ -449,9 +444,7 @@ namespace UnityEngine
 
     public enum QueryTriggerInteraction
     {
-        UseGlobal,
-        Ignore,
-        Collide
+        Ignore
     }
 
     public struct Ray
