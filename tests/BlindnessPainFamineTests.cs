@@ -8,14 +8,6 @@ namespace BetterHexes.Tests
 {
     public class BlindnessPainFamineTests
     {
-        private static SceneDef Scene(SceneType sceneType, bool preventStageAdvanceCounter = false)
-        {
-            SceneDef sceneDef = ScriptableObject.CreateInstance<SceneDef>();
-            sceneDef.sceneType = sceneType;
-            sceneDef.preventStageAdvanceCounter = preventStageAdvanceCounter;
-            return sceneDef;
-        }
-
         private static void Hit(CharacterBody target, GameObject attacker, int times, float damage = 2f, DamageType damageType = DamageType.Generic)
         {
             for (int i = 0; i < times; i++)
@@ -30,7 +22,7 @@ namespace BetterHexes.Tests
             Game.NewStage();
             CharacterBody body = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.Blindness);
             Assert.Equal(1, body.GetComponent<Main.BlindnessHexBehaviour>().stack);
-            Stage.BeginStage(Scene(SceneType.Stage));
+            Stage.BeginStage(Game.Scene(SceneType.Stage));
             Time.Advance(290f);
             Assert.Equal(float.PositiveInfinity, body.visionDistance);
             Time.Advance(20f);
@@ -38,11 +30,11 @@ namespace BetterHexes.Tests
             Time.Advance(300f);
             Assert.Equal(25f, body.visionDistance);
 
-            new GameObject("Teleporter").AddComponent<TeleporterInteraction>().BeginCharging();
+            Game.Teleporter().BeginCharging();
             Time.Advance(1f);
             Assert.Equal(float.PositiveInfinity, body.visionDistance);
 
-            Stage.BeginStage(Scene(SceneType.Stage));
+            Stage.BeginStage(Game.Scene(SceneType.Stage));
             body.master.inventory.GiveItemPermanent(DLC4Content.Items.Blindness, 1);
             Time.Advance(200f);
             Assert.Equal(float.PositiveInfinity, body.visionDistance);
@@ -55,7 +47,7 @@ namespace BetterHexes.Tests
         [Fact]
         public void BlindnessLeavesIntermissionsAndNonCountingStagesUnlimited()
         {
-            foreach (SceneDef scene in new[] { Scene(SceneType.Intermission), Scene(SceneType.Stage, true) })
+            foreach (SceneDef scene in new[] { Game.Scene(SceneType.Intermission), Game.Scene(SceneType.Stage, true) })
             {
                 Game.NewStage();
                 CharacterBody body = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.Blindness);

@@ -41,9 +41,20 @@ namespace BetterHexes.Tests
             }
             UnityEngine.Random.InitState(seed);
             new GameObject("Run").AddComponent<Run>();
+            Stage.BeginStage(Scene(sceneType));
+        }
+
+        public static SceneDef Scene(SceneType sceneType, bool preventStageAdvanceCounter = false)
+        {
             SceneDef sceneDef = ScriptableObject.CreateInstance<SceneDef>();
             sceneDef.sceneType = sceneType;
-            Stage.BeginStage(sceneDef);
+            sceneDef.preventStageAdvanceCounter = preventStageAdvanceCounter;
+            return sceneDef;
+        }
+
+        public static TeleporterInteraction Teleporter()
+        {
+            return new GameObject("Teleporter").AddComponent<TeleporterInteraction>();
         }
 
         public static CharacterBody Spawn(TeamIndex teamIndex, float x = 0f, ItemDef item = null, int count = 1)

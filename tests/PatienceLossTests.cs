@@ -10,11 +10,6 @@ namespace BetterHexes.Tests
 {
     public class PatienceLossTests
     {
-        private static TeleporterInteraction Teleporter()
-        {
-            return new GameObject("Teleporter").AddComponent<TeleporterInteraction>();
-        }
-
         private static FogBuffController[] Controllers()
         {
             return Object.FindObjectsOfType<FogBuffController>();
@@ -26,7 +21,7 @@ namespace BetterHexes.Tests
             Game.NewStage();
             CharacterBody outside = Game.Spawn(TeamIndex.Player, 100f, DLC4Content.Items.OutOfTPRadius);
             CharacterBody inside = Game.Spawn(TeamIndex.Player, 10f);
-            Teleporter().BeginCharging();
+            Game.Teleporter().BeginCharging();
             FogBuffController controller = Controllers().Single();
             Assert.Equal(TeamIndex.Player, controller.GetComponent<TeamFilter>().teamIndex);
             Assert.Null(controller.GetComponent<FogDamageController>());
@@ -55,7 +50,7 @@ namespace BetterHexes.Tests
             CharacterBody holder = Game.Spawn(TeamIndex.Player, 100f, DLC4Content.Items.OutOfTPRadius, 2);
             Assert.Empty(Controllers());
             NetworkServer.active = false;
-            TeleporterInteraction teleporter = Teleporter();
+            TeleporterInteraction teleporter = Game.Teleporter();
             teleporter.BeginCharging();
             NetworkServer.active = true;
             Assert.Empty(Controllers());
@@ -91,7 +86,7 @@ namespace BetterHexes.Tests
                     inventory.GiveItemPermanent(item, 1);
                 }
             }
-            Teleporter().BeginCharging();
+            Game.Teleporter().BeginCharging();
             int[] lost = new int[3];
             foreach (Inventory inventory in inventories)
             {
@@ -105,7 +100,7 @@ namespace BetterHexes.Tests
 
             Inventory twoStacks = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.RoamingItemDisable, 2).inventory;
             twoStacks.GiveItemPermanent(RoR2Content.Items.RedItem, 3);
-            Teleporter().BeginCharging();
+            Game.Teleporter().BeginCharging();
             Assert.Equal(2, twoStacks.GetItemCountEffective(DLC1Content.Items.ScrapRedSuppressed));
         }
 
@@ -116,7 +111,7 @@ namespace BetterHexes.Tests
             Inventory inventory = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.RoamingItemDisable).inventory;
             inventory.GiveItemPermanent(DLC1Content.Items.ScrapGreenSuppressed, 1);
             inventory.GiveItemPermanent(RoR2Content.Items.UniqueWhiteItem, 1);
-            Teleporter().BeginCharging();
+            Game.Teleporter().BeginCharging();
             Assert.Equal((1, 1, 0), (inventory.GetItemCountEffective(DLC1Content.Items.ScrapGreenSuppressed), inventory.GetItemCountEffective(RoR2Content.Items.UniqueWhiteItem), inventory.GetItemCountEffective(DLC1Content.Items.ScrapWhiteSuppressed)));
         }
     }
