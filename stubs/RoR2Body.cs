@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using R2API;
 using RoR2.Items;
 using UnityEngine;
@@ -142,7 +143,8 @@ namespace RoR2
     public class CharacterBody : MonoBehaviour
     {
         public static readonly List<CharacterBody> instancesList = new List<CharacterBody>();
-        private static readonly Type[] itemBehaviorTypes = { typeof(MimicryBehaviour), typeof(HexHauntingBehaviour), typeof(RandomDebuffOnInteractBehaviour), typeof(RoamingItemDisableBehavior) };
+        private static readonly MethodInfo[] itemDefGetters = new[] { typeof(MimicryBehaviour), typeof(HexHauntingBehaviour), typeof(RandomDebuffOnInteractBehaviour), typeof(RoamingItemDisableBehavior) }
+            .Select(type => type.GetMethod("GetItemDef")).ToArray();
 
         public CharacterMaster master;
         public Inventory inventory;
@@ -218,10 +220,10 @@ namespace RoR2
         /// <summary>Binds every item behaviour whose item the inventory holds, then recalculates.</summary>
         public void OnInventoryChanged()
         {
-            foreach (Type type in itemBehaviorTypes)
+            foreach (MethodInfo getItemDef in itemDefGetters)
             {
-                ItemDef itemDef = (ItemDef)type.GetMethod("GetItemDef").Invoke(null, null);
-                AddItemBehavior(type, itemDef ? inventory.GetItemCountEffective(itemDef) : 0);
+                ItemDef itemDef = (ItemDef)getItemDef.Invoke(null, null);
+                AddItemBehavior(getItemDef.DeclaringType, itemDef ? inventory.GetItemCountEffective(itemDef) : 0);
             }
             RecalculateStats();
         }
