@@ -461,8 +461,8 @@ namespace RoR2
         }
     }
 
-    /// <summary>Damage over time on one victim: each stack deals its share of the attacker's damage times its
-    /// coefficient every 0.25 s until it runs out.</summary>
+    /// <summary>Damage over time on one victim: each bleed stack deals 20% of the attacker's damage times its
+    /// coefficient every 0.25 s until it runs out, 240% over 3 s.</summary>
     public class DotController : MonoBehaviour
     {
         public enum DotIndex
@@ -499,7 +499,7 @@ namespace RoR2
             foreach (DotStack dotStack in dotStackList.ToArray())
             {
                 CharacterBody attackerBody = dotStack.attackerObject ? dotStack.attackerObject.GetComponent<CharacterBody>() : null;
-                float damage = attackerBody ? attackerBody.damage * dotStack.damageCoefficient * 0.25f / dotStack.duration : 0f;
+                float damage = attackerBody ? attackerBody.damage * dotStack.damageCoefficient * 0.2f : 0f;
                 dotStack.timer -= 0.25f;
                 if (dotStack.timer <= 0f)
                 {

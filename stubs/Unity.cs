@@ -49,7 +49,28 @@ namespace UnityEngine
             return base.GetHashCode();
         }
 
+        private static readonly List<Object> toDestroy = new List<Object>();
+
+        /// <summary>Destroys the object at the end of the frame, as the engine does: until then it is still there.</summary>
         public static void Destroy(Object obj)
+        {
+            if (obj && !toDestroy.Contains(obj))
+            {
+                toDestroy.Add(obj);
+            }
+        }
+
+        /// <summary>Ends the frame: destroys what <see cref="Destroy"/> was given.</summary>
+        internal static void EndFrame()
+        {
+            foreach (Object obj in toDestroy.ToArray())
+            {
+                DestroyImmediate(obj, true);
+            }
+            toDestroy.Clear();
+        }
+
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
             if (!obj)
             {
@@ -59,11 +80,11 @@ namespace UnityEngine
             {
                 foreach (Transform child in gameObject.transform.children.ToArray())
                 {
-                    Destroy(child.gameObject);
+                    DestroyImmediate(child.gameObject, allowDestroyingAssets);
                 }
                 foreach (Component component in gameObject.components.ToArray())
                 {
-                    Destroy(component);
+                    DestroyImmediate(component, allowDestroyingAssets);
                 }
             }
             else if (obj is Component component)
@@ -321,10 +342,11 @@ namespace UnityEngine
         public static float fixedDeltaTime = 0.02f;
         public static float fixedTime;
 
-        /// <summary>Runs the fixed steps that fit in the given seconds: each live behaviour gets its Start
-        /// once, then its FixedUpdate every step.</summary>
+        /// <summary>Ends the frame, then runs the fixed steps that fit in the given seconds: each live behaviour
+        /// gets its Start once, then its FixedUpdate every step, and each step ends a frame.</summary>
         public static void Advance(float seconds)
         {
+            Object.EndFrame();
             int steps = (int)Math.Round(seconds / fixedDeltaTime);
             for (int i = 0; i < steps; i++)
             {
@@ -341,6 +363,7 @@ namespace UnityEngine
                         behaviour.Call("FixedUpdate");
                     }
                 }
+                Object.EndFrame();
             }
         }
     }

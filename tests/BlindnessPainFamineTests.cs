@@ -21,12 +21,14 @@ namespace BetterHexes.Tests
         {
             Game.NewStage();
             CharacterBody body = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.Blindness);
+            CharacterBody otherHolder = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.Blindness);
             Assert.Equal(1, body.GetComponent<Main.BlindnessHexBehaviour>().stack);
             Stage.BeginStage(Game.Scene(SceneType.Stage));
             Time.Advance(290f);
             Assert.Equal(float.PositiveInfinity, body.visionDistance);
             Time.Advance(20f);
             Assert.Equal(145f, body.visionDistance, 0.1f);
+            Assert.Equal(145f, otherHolder.visionDistance, 0.1f);
             Time.Advance(300f);
             Assert.Equal(25f, body.visionDistance);
 
@@ -41,6 +43,7 @@ namespace BetterHexes.Tests
             Time.Advance(20f);
             Assert.Equal(143.5f, body.visionDistance, 0.2f);
             body.master.inventory.GiveItemPermanent(DLC4Content.Items.Blindness, -2);
+            Time.Advance(0f);
             Assert.Null(body.GetComponent<Main.BlindnessHexBehaviour>());
         }
 
@@ -60,17 +63,22 @@ namespace BetterHexes.Tests
         [Fact]
         public void PainBleedsTheHolderOnAboutOneHitInTen()
         {
-            Game.NewStage();
-            CharacterBody holder = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.HexCurse, 2);
-            CharacterBody foe = Game.Spawn(TeamIndex.Monster);
-            Assert.Equal(1000f, holder.maxHealth);
-            Hit(holder, foe.gameObject, 200);
-            var bleeds = holder.GetComponent<DotController>().dotStackList;
-            Assert.InRange(bleeds.Count, 8, 35);
-            Assert.All(bleeds, bleed => Assert.Equal((DotController.DotIndex.Bleed, 3f, 0.2f, foe.gameObject), (bleed.dotIndex, bleed.duration, bleed.damageCoefficient, bleed.attackerObject)));
-            Time.Advance(3.5f);
-            Assert.True(holder.healthComponent.health < 600f);
-            Assert.Empty(bleeds);
+            // Each bleed deals 120% (+60% per extra stack) of its hit's damage over 3 s.
+            foreach ((int stacks, float bleedDamage) in new[] { (1, 2.4f), (2, 3.6f) })
+            {
+                Game.NewStage();
+                CharacterBody holder = Game.Spawn(TeamIndex.Player, 0f, DLC4Content.Items.HexCurse, stacks);
+                CharacterBody foe = Game.Spawn(TeamIndex.Monster);
+                Assert.Equal(1000f, holder.maxHealth);
+                Hit(holder, foe.gameObject, 200);
+                var bleeds = holder.GetComponent<DotController>().dotStackList;
+                int bleedCount = bleeds.Count;
+                Assert.InRange(bleedCount, 8, 35);
+                Assert.All(bleeds, bleed => Assert.Equal((DotController.DotIndex.Bleed, 3f, foe.gameObject), (bleed.dotIndex, bleed.duration, bleed.attackerObject)));
+                Time.Advance(3.5f);
+                Assert.Equal(600f - bleedCount * bleedDamage, holder.healthComponent.health, 0.1f);
+                Assert.Empty(bleeds);
+            }
         }
 
         [Fact]

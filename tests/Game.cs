@@ -39,6 +39,7 @@ namespace BetterHexes.Tests
                     Object.Destroy(behaviour.gameObject);
                 }
             }
+            Time.Advance(0f);
             UnityEngine.Random.InitState(seed);
             new GameObject("Run").AddComponent<Run>();
             Stage.BeginStage(Scene(sceneType));

@@ -21,6 +21,11 @@ namespace BetterHexes.Tests
             Game.NewStage();
             CharacterBody outside = Game.Spawn(TeamIndex.Player, 100f, DLC4Content.Items.OutOfTPRadius);
             CharacterBody inside = Game.Spawn(TeamIndex.Player, 10f);
+            // As before the game's first charge, the prefab holds the game's own damager.
+            if (!OutOfTPRadiusManager._fogDamageControllerPrefab.GetComponent<FogDamageController>())
+            {
+                OutOfTPRadiusManager._fogDamageControllerPrefab.AddComponent<FogDamageController>();
+            }
             Game.Teleporter().BeginCharging();
             FogBuffController controller = Controllers().Single();
             Assert.Equal(TeamIndex.Player, controller.GetComponent<TeamFilter>().teamIndex);
@@ -58,10 +63,12 @@ namespace BetterHexes.Tests
             teleporter.BeginCharging();
             Assert.Equal(0.2f, Controllers().Single().tickPeriodSeconds);
             holder.master.inventory.GiveItemPermanent(DLC4Content.Items.OutOfTPRadius, -2);
+            Time.Advance(0f);
             Assert.Empty(Controllers());
             holder.master.inventory.GiveItemPermanent(DLC4Content.Items.OutOfTPRadius, 1);
             Assert.Single(Controllers());
             OutOfTPRadiusManager.DestroyFogDamagersForTeams();
+            Time.Advance(0f);
             Assert.Empty(Controllers());
             teleporter.BeginCharging();
             Assert.Single(Controllers());

@@ -632,7 +632,7 @@ namespace BetterHexes.Changes
             // prefab.
             if (RoR2.Items.OutOfTPRadiusManager._fogDamageControllerPrefab.GetComponent<FogDamageController>())
             {
-                UnityEngine.Object.Destroy(RoR2.Items.OutOfTPRadiusManager._fogDamageControllerPrefab.GetComponent<FogDamageController>());
+                UnityEngine.Object.DestroyImmediate(RoR2.Items.OutOfTPRadiusManager._fogDamageControllerPrefab.GetComponent<FogDamageController>(), true);
             }
             if (!RoR2.Items.OutOfTPRadiusManager._fogDamageControllerPrefab.GetComponent<FogBuffController>())
             {
@@ -852,11 +852,9 @@ namespace BetterHexes.Changes
         public class BlindnessHexBehaviour : CharacterBody.ItemBehavior
         {
             /// <summary>
-            /// Static, so every blindness behaviour shares one stopwatch. Each instance adds its
-            /// own fixedDeltaTime, so with several holders it fills faster than real time, and a
-            /// stage start or teleporter start in any one of them resets it for all.
+            /// Each holder counts its own time toward onset.
             /// </summary>
-            static public float stopwatch;
+            public float stopwatch;
             /// <summary>
             /// Infinity means no limit yet. FixedUpdate treats anything above 150 as "still
             /// counting toward onset".
@@ -1145,10 +1143,10 @@ namespace BetterHexes.Changes
                     if (attacker != null && itemCount > 0 && Util.CheckRoll(10f, 0f, null))
                     {
                         // The damage coefficient is hit damage relative to the attacker's damage
-                        // stat, times 0.75 at one stack plus 0.25 per extra. A 2× hit with one
-                        // stack gives 1.5.
+                        // stat, times 0.5 at one stack plus 0.25 per extra. A 2× hit with one
+                        // stack gives 1.
                         float damageCoef = info.damage / attacker.damage;
-                        damageCoef *= 0.5f + 0.25f * itemCount;
+                        damageCoef *= 0.25f + 0.25f * itemCount;
                         DotController.InflictDot(self.gameObject, info.attacker, self.body.mainHurtBox, default(ProcChainMask), DotController.DotIndex.Bleed, 3f, damageCoef);
                     }
                 }
