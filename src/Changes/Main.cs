@@ -62,23 +62,23 @@ namespace BetterHexes.Changes
                 // effect is applied in OnTakeDamage.
                 IL.RoR2.CharacterBody.RecalculateStats += IL_RecalcStatsPain;
 
-                string diamondworkPickup = "10% chance for incoming damage to <style=cDeath>bleed you</style> based on the amount of damage dealt.";
-                R2API.LanguageAPI.Add("ITEM_HEXCURSE_PICKUP", diamondworkPickup);
-                string diamondworkDesc = "Any damage you take from foes has a <style=cIsDamage>10% chance</style> to <style=cDeath>bleed you</style>, dealing an additional <style=cIsDamage>120%</style> <style=cStack>(+60% per stack)</style> TOTAL damage over the course of <style=cIsUtility>3s</style>.";
-                R2API.LanguageAPI.Add("ITEM_HEXCURSE_DESC", diamondworkDesc);
+                string painPickup = "10% chance for incoming damage to <style=cDeath>bleed you</style> based on the amount of damage dealt.";
+                R2API.LanguageAPI.Add("ITEM_HEXCURSE_PICKUP", painPickup);
+                string painDesc = "Any damage you take from foes has a <style=cIsDamage>10% chance</style> to <style=cDeath>bleed you</style>, dealing an additional <style=cIsDamage>120%</style> <style=cStack>(+60% per stack)</style> TOTAL damage over the course of <style=cIsUtility>3s</style>.";
+                R2API.LanguageAPI.Add("ITEM_HEXCURSE_DESC", painDesc);
             }
 
             if (Configs.famineEnable.Value)
             {
                 // Forcing the vanilla healing coefficient to 1 removes the base healing reduction.
                 // The replacement timed HealingDisabled buff is applied in OnTakeDamage.
-                MethodInfo blankChoiceHook = AccessTools.Method(typeof(RoR2.Items.LowerHealingUtils), nameof(RoR2.Items.LowerHealingUtils.GetLowerHealingCoefficient));
-                hooks.Add(new Hook(blankChoiceHook, new Func<Func<int, float>, int, float>(RemoveOldFamineBehaviour)));
+                MethodInfo famineHook = AccessTools.Method(typeof(RoR2.Items.LowerHealingUtils), nameof(RoR2.Items.LowerHealingUtils.GetLowerHealingCoefficient));
+                hooks.Add(new Hook(famineHook, new Func<Func<int, float>, int, float>(RemoveOldFamineBehaviour)));
 
-                string famineDesc = "For a brief time after taking damage, you <style=cDeath>cannot heal</style>.";
-                R2API.LanguageAPI.Add("ITEM_LOWERHEALING_PICKUP", famineDesc);
-                string famineDesc2 = "Your <style=cIsHealing>healing</style> is <style=cDeath>disabled for 2.5s</style> <style=cStack>(+0.5s per stack)</style> after taking damage.";
-                R2API.LanguageAPI.Add("ITEM_LOWERHEALING_DESC", famineDesc2);
+                string faminePickup = "For a brief time after taking damage, you <style=cDeath>cannot heal</style>.";
+                R2API.LanguageAPI.Add("ITEM_LOWERHEALING_PICKUP", faminePickup);
+                string famineDesc = "Your <style=cIsHealing>healing</style> is <style=cDeath>disabled for 2.5s</style> <style=cStack>(+0.5s per stack)</style> after taking damage.";
+                R2API.LanguageAPI.Add("ITEM_LOWERHEALING_DESC", famineDesc);
             }
 
             if (Configs.rainEnable.Value)
@@ -96,10 +96,10 @@ namespace BetterHexes.Changes
 
             if (Configs.misfortuneEnable.Value)
             {
-                MethodInfo miserableHook = AccessTools.Method(typeof(RoR2.Items.RandomDebuffOnInteractBehaviour), nameof(RoR2.Items.RandomDebuffOnInteractBehaviour.GetItemDef));
+                MethodInfo misfortuneHook = AccessTools.Method(typeof(RoR2.Items.RandomDebuffOnInteractBehaviour), nameof(RoR2.Items.RandomDebuffOnInteractBehaviour.GetItemDef));
                 // Returning a null ItemDef from GetItemDef appears meant to keep the vanilla item
                 // behaviour from binding. OnSkillExecute supplies the replacement.
-                hooks.Add(new Hook(miserableHook, new Func<Func<ItemDef>, ItemDef>(RemoveItemBehaviour)));
+                hooks.Add(new Hook(misfortuneHook, new Func<Func<ItemDef>, ItemDef>(RemoveItemBehaviour)));
 
                 On.RoR2.Skills.SkillDef.OnExecute += OnSkillExecute;
 
