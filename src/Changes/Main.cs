@@ -113,13 +113,13 @@ namespace BetterHexes.Changes
             {
                 // These five hooks swap the vanilla fog damager for a FogBuffController that
                 // stacks PatienceCurse. Creation, per-inventory updates, per-team destroy and
-                // destroy-all all go through _teamIndextoFogBuffController, so all five must stay
+                // destroy-all all go through _teamIndexToFogBuffController, so all five must stay
                 // registered together.
                 MethodInfo patienceHook = AccessTools.Method(typeof(RoR2.Items.OutOfTPRadiusManager), "InstantiateDamagerForTeam");
                 hooks.Add(new Hook(patienceHook, new Action<Action<IZone, TeamIndex, int>, IZone, TeamIndex, int>(OnPatienceInstantiate)));
 
                 MethodInfo patienceHook2 = AccessTools.Method(typeof(RoR2.Items.OutOfTPRadiusManager), "UpdateOrInstantiateFogDamager");
-                hooks.Add(new Hook(patienceHook2, new Action<Action<Inventory>, Inventory>(OnPatienceIndecisive)));
+                hooks.Add(new Hook(patienceHook2, new Action<Action<Inventory>, Inventory>(OnPatienceUpdateOrInstantiate)));
 
                 MethodInfo patienceHook3 = AccessTools.Method(typeof(RoR2.Items.OutOfTPRadiusManager), "DestroyFogDamagerForTeam");
                 hooks.Add(new Hook(patienceHook3, new Action<Action<TeamIndex>, TeamIndex>(OnPatienceDestroy)));
@@ -608,19 +608,19 @@ namespace BetterHexes.Changes
             if (buffDef == BuffDefs.PatienceCurse)
             {
                 BuffIndex buffIndex = buffDef.buffIndex;
-                int num = 0;
+                int stackNumber = 0;
                 for (int i = 0; i < self.timedBuffs.Count; i++)
                 {
                     CharacterBody.TimedBuff timedBuff = self.timedBuffs[i];
                     if (timedBuff.buffIndex == buffIndex)
                     {
-                        num++;
+                        stackNumber++;
                         // The nth PatienceCurse stack lasts 0.5 + n seconds, so the 1st lasts 1.5s
                         // and the 3rd 3.5s. This makes stacks expire one at a time, about one per
                         // second, which gives the 1%-per-second recovery.
-                        float duration2 = 0.5f + (float)num * 1f;
-                        timedBuff.timer = duration2;
-                        timedBuff.totalDuration = duration2;
+                        float stackDuration = 0.5f + (float)stackNumber * 1f;
+                        timedBuff.timer = stackDuration;
+                        timedBuff.totalDuration = stackDuration;
                     }
                 }
             }
@@ -640,7 +640,7 @@ namespace BetterHexes.Changes
             }
             // Only one controller per team is kept. Both an existing entry and a non-positive item
             // count return without creating one.
-            if (_teamIndextoFogBuffController.ContainsKey(affectedTeam))
+            if (_teamIndexToFogBuffController.ContainsKey(affectedTeam))
             {
                 return;
             }
@@ -670,7 +670,7 @@ namespace BetterHexes.Changes
             };
             FogBuffControllerInstance controllerInstance = default(FogBuffControllerInstance);
             controllerInstance.fogBuffControllerInstance = controller;
-            _teamIndextoFogBuffController.Add(affectedTeam, controllerInstance);
+            _teamIndexToFogBuffController.Add(affectedTeam, controllerInstance);
             TeamFilter teamFilter;
             if (controller.TryGetComponent<TeamFilter>(out teamFilter))
             {
@@ -683,7 +683,7 @@ namespace BetterHexes.Changes
         /// Replaces the vanilla per-inventory update. A controller exists only while the teleporter
         /// is charging and the team still holds the item.
         /// </summary>
-        private void OnPatienceIndecisive(Action<Inventory> orig, Inventory obj)
+        private void OnPatienceUpdateOrInstantiate(Action<Inventory> orig, Inventory inventory)
         {
             if (!NetworkServer.active)
             {
@@ -698,14 +698,14 @@ namespace BetterHexes.Changes
                 return;
             }
             CharacterMaster characterMaster;
-            if (!obj.TryGetComponent<CharacterMaster>(out characterMaster))
+            if (!inventory.TryGetComponent<CharacterMaster>(out characterMaster))
             {
                 return;
             }
             TeamIndex teamIndex = characterMaster.teamIndex;
             int outOfTPRadiusCountFromTeam = RoR2.Items.OutOfTPRadiusManager.GetOutOfTPRadiusCountFromTeam(teamIndex);
             FogBuffControllerInstance fogBuffControllerInstance;
-            if (!_teamIndextoFogBuffController.TryGetValue(teamIndex, out fogBuffControllerInstance))
+            if (!_teamIndexToFogBuffController.TryGetValue(teamIndex, out fogBuffControllerInstance))
             {
                 if (outOfTPRadiusCountFromTeam > 0)
                 {
@@ -723,13 +723,13 @@ namespace BetterHexes.Changes
         private void OnPatienceDestroy(Action<TeamIndex> orig, TeamIndex teamIndex)
         {
             FogBuffControllerInstance fogBuffControllerInstance;
-            if (_teamIndextoFogBuffController.TryGetValue(teamIndex, out fogBuffControllerInstance) && fogBuffControllerInstance.fogBuffControllerInstance)
+            if (_teamIndexToFogBuffController.TryGetValue(teamIndex, out fogBuffControllerInstance) && fogBuffControllerInstance.fogBuffControllerInstance)
             {
                 NetworkServer.Destroy(fogBuffControllerInstance.fogBuffControllerInstance.gameObject);
             }
             // The entry is removed even if the controller object was already gone, so a later
             // instantiate is not blocked.
-            _teamIndextoFogBuffController.Remove(teamIndex);
+            _teamIndexToFogBuffController.Remove(teamIndex);
 
         }
 
@@ -744,31 +744,31 @@ namespace BetterHexes.Changes
             {
                 RoR2.Items.OutOfTPRadiusManager.DestroyFogDamagerForTeam(teamIndex);
             }
-            _teamIndextoFogBuffController.Clear();
+            _teamIndexToFogBuffController.Clear();
         }
-        private static Dictionary<TeamIndex, FogBuffControllerInstance> _teamIndextoFogBuffController = new Dictionary<TeamIndex, FogBuffControllerInstance>();
+        private static Dictionary<TeamIndex, FogBuffControllerInstance> _teamIndexToFogBuffController = new Dictionary<TeamIndex, FogBuffControllerInstance>();
         private void OnSkillExecute(On.RoR2.Skills.SkillDef.orig_OnExecute orig, RoR2.Skills.SkillDef self, RoR2.GenericSkill skillSlot)
         {
-            int num = 0;
+            int itemCount = 0;
             if (skillSlot.characterBody.inventory != null)
             {
-                num = skillSlot.characterBody.inventory.GetItemCountEffective(DLC4Content.Items.RandomDebuffOnInteract);
+                itemCount = skillSlot.characterBody.inventory.GetItemCountEffective(DLC4Content.Items.RandomDebuffOnInteract);
             }
-            bool flag = false;
+            bool skillFailed = false;
             // Only skills that use stock and have a cooldown can fail. Each stack rolls 5%
             // independently, and the first success fails the skill.
-            if (num > 0 && self.stockToConsume > 0 && self.baseRechargeInterval > 0f)
+            if (itemCount > 0 && self.stockToConsume > 0 && self.baseRechargeInterval > 0f)
             {
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < itemCount; i++)
                 {
                     if (Util.CheckRoll(5f, 0f, null))
                     {
-                        flag = true;
+                        skillFailed = true;
                         break;
                     }
                 }
             }
-            if (flag)
+            if (skillFailed)
             {
                 // A failed use still spends stock and, if needed, resets the recharge. It then
                 // adds half the recharge interval, so the skill comes back after about half its
@@ -798,9 +798,9 @@ namespace BetterHexes.Changes
                 queryCountRegardlessOfInventoryOrItemDisabled = true
             });
             // Bosses on stages that are not in random rotation never get a forced elite type.
-            bool isInvincible = self.isBoss && Stage.instance && Stage.instance.sceneDef && !Stage.instance.sceneDef.validForRandomSelection;
-            if (isInvincible) Log.Message("Big boy detected!!11!!!!!1!");
-            if (!self.isElite && !isInvincible && count > 0 && Util.CheckRoll(5f, 0f, null) && self.teamComponent && self.teamComponent.teamIndex == TeamIndex.Monster && self.inventory)
+            bool isExemptBoss = self.isBoss && Stage.instance && Stage.instance.sceneDef && !Stage.instance.sceneDef.validForRandomSelection;
+            if (isExemptBoss) Log.Message("Big boy detected!!11!!!!!1!");
+            if (!self.isElite && !isExemptBoss && count > 0 && Util.CheckRoll(5f, 0f, null) && self.teamComponent && self.teamComponent.teamIndex == TeamIndex.Monster && self.inventory)
             {
                 EquipmentIndex eliteType = EquipmentIndex.None;
                 // The chance of a stronger elite rises only after 20 minutes: 5% at 1200s, 8% at

@@ -23,7 +23,7 @@ namespace BetterHexes.Modules
             Main.hauntEffect = CreateHauntEffect();
         }
 
-        private static GameObject finder = Addressables.LoadAssetAsync<GameObject>(RoR2_Base_DeathProjectile.DeathProjectileTickEffect_prefab).WaitForCompletion();
+        private static GameObject tickEffectPrefab = Addressables.LoadAssetAsync<GameObject>(RoR2_Base_DeathProjectile.DeathProjectileTickEffect_prefab).WaitForCompletion();
 
         private static GameObject CreateHauntEffect()
         {
