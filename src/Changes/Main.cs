@@ -257,7 +257,7 @@ namespace BetterHexes.Changes
                 {
                     // Each stolen item adds 20%. For example, 4 stolen items give 0.8, so health
                     // is ×1.8.
-                    float healthBuff = 0.2f * (float)stealController.totalStolenItems;
+                    float healthBuff = 0.2f * stealController.totalStolenItems;
                     Log.Message(healthBuff);
                     args.healthTotalMult *= 1 + healthBuff;
                 }
@@ -456,9 +456,7 @@ namespace BetterHexes.Changes
                 if (self.inventory)
                 {
                     // Zero stacks give a limit of 0, so no mimic can be active.
-                    int itemCount = self.inventory.GetItemCountEffective(DLC4Content.Items.Mimicry);
-
-                    return itemCount;
+                    return self.inventory.GetItemCountEffective(DLC4Content.Items.Mimicry);
                 }
             }
             return orig.Invoke(self, slot);
@@ -618,7 +616,7 @@ namespace BetterHexes.Changes
                         // The nth PatienceCurse stack lasts 0.5 + n seconds, so the 1st lasts 1.5s
                         // and the 3rd 3.5s. This makes stacks expire one at a time, about one per
                         // second, which gives the 1%-per-second recovery.
-                        float stackDuration = 0.5f + (float)stackNumber * 1f;
+                        float stackDuration = 0.5f + stackNumber;
                         timedBuff.timer = stackDuration;
                         timedBuff.totalDuration = stackDuration;
                     }
@@ -1017,9 +1015,8 @@ namespace BetterHexes.Changes
                 };
                 Vector3 position = body.footPosition;
 
-                Vector3 origin = position;
                 RaycastHit raycastHit;
-                Ray ray = new Ray(origin + Vector3.up * 2f, Vector3.down);
+                Ray ray = new Ray(position + Vector3.up * 2f, Vector3.down);
                 // Starts 2m above the feet and casts downward, so the strike lands on the ground
                 // or body below, falling back to the feet.
                 if (Physics.Raycast(ray, out raycastHit, 200f, LayerIndex.world.mask | LayerIndex.CommonMasks.characterBodiesOrDefault, QueryTriggerInteraction.Ignore))
@@ -1244,8 +1241,7 @@ namespace BetterHexes.Changes
         /// </summary>
         public static float GetStackedStats(float baseStat, float stackStat, int itemCount)
         {
-            float num = baseStat - stackStat + stackStat * (float)itemCount;
-            return num;
+            return baseStat - stackStat + stackStat * itemCount;
         }
         /// <summary>
         /// Integer form of GetStackedStats with the same rule. For (2, 1, 3) this is 2 - 1 + 3 = 4,
@@ -1253,8 +1249,7 @@ namespace BetterHexes.Changes
         /// </summary>
         public static int GetStackedStatsInt(int baseStat, int stackStat, int itemCount)
         {
-            int num = baseStat - stackStat + stackStat * itemCount;
-            return num;
+            return baseStat - stackStat + stackStat * itemCount;
         }
         /// <summary>
         /// Turns a per-stack fractional reduction into a divisor that grows linearly with stacks.

@@ -29,16 +29,14 @@ namespace BetterHexes.Modules
         {
             // Green at both ends, sizes ×4.5. A colour temperature of 0 switches temperature off
             // on any lights, so only the green applies.
-            var effect = CloneObject(RoR2_Base_DeathProjectile.DeathProjectileTickEffect_prefab,
-                                             "BraleriaHauntEffect",
-                                             Color.green,
-                                             Color.green,
-                                             4.5f,
-                                             0,
-                                             true,
-                                             "");
-
-            return effect;
+            return CloneObject(RoR2_Base_DeathProjectile.DeathProjectileTickEffect_prefab,
+                                       "BraleriaHauntEffect",
+                                       Color.green,
+                                       Color.green,
+                                       4.5f,
+                                       0,
+                                       true,
+                                       "");
         }
 
         private static GameObject CreateTracer()
@@ -102,7 +100,7 @@ namespace BetterHexes.Modules
         private static GameObject CloneTracer(string originalTracerName, string newTracerName, Color color1, Color color2, float widthMult = 1f, float? speed = null, float? length = null)
         {
             GameObject newTracer;
-            var original = Addressables.LoadAssetAsync<GameObject>(originalTracerName).WaitForCompletion(); ;
+            var original = Addressables.LoadAssetAsync<GameObject>(originalTracerName).WaitForCompletion();
 
             if (original == null)
             {
