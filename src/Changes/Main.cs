@@ -1131,9 +1131,9 @@ namespace BetterHexes.Changes
             orig.Invoke(self, info);
             if (Configs.painEnable.Value)
             {
-                // Compares damageType with two raw bit values, skipping hits whose whole type
-                // equals one of them. Hits with no attacker are ignored.
-                if (info.damage > 0f && self.body && self.body.inventory && (int)info.damageType != 67108864 && (int)info.damageType != 2048 && info.attacker != null)
+                // Skips hits whose whole damage type is the raw bit value 67108864 or DoT, so bleed
+                // ticks never bleed again. Hits with no attacker are ignored.
+                if (info.damage > 0f && self.body && self.body.inventory && (int)info.damageType != 67108864 && (int)info.damageType != (int)DamageType.DoT && info.attacker != null)
                 {
                     CharacterBody attacker = info.attacker.GetComponent<CharacterBody>();
                     int itemCount = self.body.inventory.GetItemCountEffective(DLC4Content.Items.HexCurse);
